@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using System.Web.Script.Serialization;
 
@@ -254,5 +257,136 @@ namespace LichCoiThiApp
         /// </summary>
         public Dictionary<string, long> examRates { get; set; } = ScheduleStore.GetDefaultExamRates();
         public List<ExamScheduleItem> items { get; set; } = new List<ExamScheduleItem>();
+    }
+
+    public static class ScheduleStore
+    {
+        public static string DataFolder { get; set; } =
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "LichCoiThiApp");
+
+        // Gathering times of Ca 1–6, one table per exam mode.
+        private static readonly string[] OfflineTapTrung = { "06:45", "08:45", "12:45", "14:45", "16:45", "18:45" };
+        private static readonly string[] OnlineTapTrung = { "07:00", "09:00", "13:00", "15:00", "17:00", "19:00" };
+
+        public static Dictionary<string, long> GetDefaultExamRates()
+        {
+            return new Dictionary<string, long>
+            {
+                { "THI OFFLINE KTHP", 200000 },
+                { "THI ONLINE KTHP", 150000 }
+            };
+        }
+
+        // A blank mode is read from the exam type, as Normalize does.
+        private static string ModeOf(string examMode, string examType)
+        {
+            string text = string.IsNullOrWhiteSpace(examMode) ? examType ?? "" : examMode;
+            return text.IndexOf("ONLINE", StringComparison.OrdinalIgnoreCase) >= 0 ? "ONLINE" : "OFFLINE";
+        }
+
+        public static long ResolveRateForExamType(string examType, string examMode, Dictionary<string, long> rates)
+        {
+            if (rates == null) return 0;
+            string type = (examType ?? "").Trim();
+            foreach (var pair in rates)
+                if (string.Equals(pair.Key.Trim(), type, StringComparison.OrdinalIgnoreCase))
+                    return pair.Value;
+
+            string mode = ModeOf(examMode, examType);
+            foreach (var pair in rates)
+                if (pair.Key.IndexOf(mode, StringComparison.OrdinalIgnoreCase) >= 0)
+                    return pair.Value;
+            return 0;
+        }
+
+        public static string GetShiftTapTrungTime(int shift, string examMode, string examType)
+        {
+            if (shift < 1 || shift > 6) return "";
+            return (ModeOf(examMode, examType) == "ONLINE" ? OnlineTapTrung : OfflineTapTrung)[shift - 1];
+        }
+
+        public static string GetCbctReminderNote(ExamScheduleItem item)
+        {
+            var sb = new StringBuilder();
+            sb.AppendLine("NHẮC LỊCH COI THI: " + item.GetDayOfWeekText() + ", " + item.GetDisplayDate());
+            sb.AppendLine("Loại thi: " + item.examType);
+            foreach (var s in (item.shifts ?? new List<ShiftItem>()).OrderBy(x => x.shift))
+                sb.AppendLine(string.Format("- Ca {0}: tập trung {1} tại {2}", s.shift,
+                    GetShiftTapTrungTime(s.shift, item.examMode, item.examType), s.GetCampusDisplayFull()));
+            if (!string.IsNullOrWhiteSpace(item.note))
+                sb.AppendLine("Ghi chú: " + item.note.Trim());
+            return sb.ToString().TrimEnd();
+        }
+
+        public static ScheduleRootData Load()
+        {
+            var root = ReadJson<ScheduleRootData>("schedule.json") ?? new ScheduleRootData();
+            if (root.examRates == null) root.examRates = GetDefaultExamRates();
+            if (root.items == null) root.items = new List<ExamScheduleItem>();
+            foreach (var item in root.items) item.Normalize(root.examRates);
+            return root;
+        }
+
+        public static void Save(ScheduleRootData root)
+        {
+            WriteJson("schedule.json", root);
+        }
+
+        // A missing file reads as null.
+        internal static T ReadJson<T>(string fileName) where T : class
+        {
+            string path = Path.Combine(DataFolder, fileName);
+            return File.Exists(path) ? new JavaScriptSerializer().Deserialize<T>(File.ReadAllText(path, Encoding.UTF8)) : null;
+        }
+
+        internal static void WriteJson(string fileName, object value)
+        {
+            Directory.CreateDirectory(DataFolder);
+            File.WriteAllText(Path.Combine(DataFolder, fileName), new JavaScriptSerializer().Serialize(value), Encoding.UTF8);
+        }
+    }
+
+    public class AuthAccount
+    {
+        public string username { get; set; } = "";
+        public string passwordHash { get; set; } = "";
+        public bool loggedIn { get; set; }
+    }
+
+    // One local account beside the schedule; the kept login lasts until Logout.
+    public static class AuthStore
+    {
+        private const string AuthFile = "auth.json";
+
+        private static string Hash(string password)
+        {
+            using (var sha = SHA256.Create())
+                return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(password)).Select(b => b.ToString("x2")));
+        }
+
+        public static bool IsLoggedIn()
+        {
+            var account = ScheduleStore.ReadJson<AuthAccount>(AuthFile);
+            return account != null && account.loggedIn;
+        }
+
+        // With no account yet, the first login creates it.
+        public static bool Login(string username, string password)
+        {
+            var account = ScheduleStore.ReadJson<AuthAccount>(AuthFile)
+                          ?? new AuthAccount { username = username.Trim(), passwordHash = Hash(password) };
+            if (account.username != username.Trim() || account.passwordHash != Hash(password)) return false;
+            account.loggedIn = true;
+            ScheduleStore.WriteJson(AuthFile, account);
+            return true;
+        }
+
+        public static void Logout()
+        {
+            var account = ScheduleStore.ReadJson<AuthAccount>(AuthFile);
+            if (account == null) return;
+            account.loggedIn = false;
+            ScheduleStore.WriteJson(AuthFile, account);
+        }
     }
 }
