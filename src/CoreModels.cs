@@ -286,7 +286,6 @@ namespace LichCoiThiApp
 
         public static long ResolveRateForExamType(string examType, string examMode, Dictionary<string, long> rates)
         {
-            if (rates == null) return 0;
             string type = (examType ?? "").Trim();
             foreach (var pair in rates)
                 if (string.Equals(pair.Key.Trim(), type, StringComparison.OrdinalIgnoreCase))
