@@ -154,13 +154,13 @@ namespace LichCoiThiApp
 
         public DateTime GetParsedDate()
         {
-            DateTime temp;
+            DateTime parsed;
             // The stored format is tried first. A culture-dependent parse follows, and an
             // unreadable date falls back to today without any error.
-            if (DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out temp))
-                return temp.Date;
-            if (DateTime.TryParse(date, out temp))
-                return temp.Date;
+            if (DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out parsed))
+                return parsed.Date;
+            if (DateTime.TryParse(date, out parsed))
+                return parsed.Date;
             return DateTime.Today;
         }
 
