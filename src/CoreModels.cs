@@ -196,8 +196,8 @@ namespace LichCoiThiApp
                 .OrderBy(s => s.shift)
                 .Select(s =>
                 {
-                    string timeBit = ScheduleStore.GetShiftTapTrungTime(s.shift, examMode, examType);
-                    string timeDisplay = string.IsNullOrEmpty(timeBit) ? "" : " [" + timeBit + "]";
+                    string tapTrungTime = ScheduleStore.GetShiftTapTrungTime(s.shift, examMode, examType);
+                    string timeDisplay = string.IsNullOrEmpty(tapTrungTime) ? "" : " [" + tapTrungTime + "]";
                     return string.Format("Ca {0}{1} ({2})", s.shift, timeDisplay, s.GetCampusDisplayShort());
                 }));
         }
