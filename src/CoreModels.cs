@@ -118,8 +118,8 @@ namespace LichCoiThiApp
             if (ratePerShift <= 0)
                 ratePerShift = ScheduleStore.ResolveRateForExamType(examType, examMode, rates);
 
-            // For example, 3 shifts at 200000 give 600000. Both are long, so the product does not
-            // overflow int.
+            // For example, 3 shifts at 200000 give 600000. ratePerShift is long, so the product
+            // does not overflow int.
             totalAmount = shiftCount * ratePerShift;
 
             if (note == null) note = "";
